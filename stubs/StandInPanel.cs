@@ -1,6 +1,7 @@
 // Stand-in for the panel hardware: a HID controller that keeps which cells the program lit and
 // sends presses back as the real one would. Not the device itself; it lets tests run the panel.
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 using HidSharp;
 using NR1.Core.Utilities;
@@ -105,7 +106,13 @@ namespace NR1.Stubs
                         _litCells[cell] = (report[4] | (report[5] << 8), report[6] == 1);
                         if (ReactionDelay > 0)
                         {
-                            Task.Delay(ReactionDelay).ContinueWith(t => Press(cell.Item1, cell.Item2));
+                            // Sleep, not a timer: timers on the coarse tick may fire a few ms early.
+                            var delay = ReactionDelay;
+                            Task.Run(() =>
+                            {
+                                Thread.Sleep(delay);
+                                Press(cell.Item1, cell.Item2);
+                            });
                         }
                         break;
                     case 2:

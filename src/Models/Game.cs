@@ -205,9 +205,8 @@ namespace NR1.Models
         {
             try
             {
-                // The pre-start delay is in seconds, e.g. 2 waits 2000 ms, and this wait does not
-                // observe cancellation.
-                await Task.Delay(PreStartDelay * 1000);
+                // The pre-start delay is in seconds, e.g. 2 waits 2000 ms; Stop ends the wait.
+                await Task.Delay(PreStartDelay * 1000, ct);
 
                 Target target = null;
                 var waitUntil = DateTime.Now;
@@ -355,7 +354,7 @@ namespace NR1.Models
                     ActivationDuration = 30000;
                 }
 
-                PreStartDelay = storage.PreStartDelay ?? 2000;
+                PreStartDelay = storage.PreStartDelay ?? 2;
                 Debounce = storage.Debounce ?? 100;
                 _machine.PanelBrightness = storage.Brightness ?? 1000;
                 Antisaccide = storage.Antisaccide ?? false;

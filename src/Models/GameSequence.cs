@@ -172,10 +172,8 @@ namespace NR1.Models
                 }
                 else
                 {
-                    // The first pick uses Height - 1 and Width - 1 as bounds, so it never lands on
-                    // the last row or column.
-                    row = random.Next(Height - 1);
-                    col = random.Next(Width - 1);
+                    row = random.Next(Height);
+                    col = random.Next(Width);
                 }
                 var activity = new Activity
                 {

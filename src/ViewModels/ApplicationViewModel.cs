@@ -46,8 +46,8 @@ namespace NR1.ViewModels
 
         public ApplicationViewModel()
         {
-            StartGameCommand = new RelayCommand(StartGame);
-            StopGameCommand = new RelayCommand(StopGame);
+            StartGameCommand = new RelayCommand(StartGame, CanStartGame);
+            StopGameCommand = new RelayCommand(StopGame, CanStopGame);
             SaveGlobalSettingsCommand = new RelayCommand(SaveGlobalSettings);
             TestSequenceCommand = new RelayCommand(TestSequence);
             GenerateSequenceCommand = new RelayCommand(GenerateSequence);

@@ -36,6 +36,23 @@ namespace NR1.Tests
         }
 
         [Fact]
+        public void GenerateFirstActivityReachesTheLastRowAndColumn()
+        {
+            var sequence = NewSequence(3, 3, 1);
+            var rows = new bool[3];
+            var columns = new bool[3];
+
+            for (var i = 0; i < 200; i++)
+            {
+                sequence.BuildSequence();
+                rows[sequence.Activities[0].Row] = true;
+                columns[sequence.Activities[0].Column] = true;
+            }
+
+            Assert.True(rows[2] && columns[2]);
+        }
+
+        [Fact]
         public void GenerateRejectsTooLargeMinimumDistance()
         {
             var sequence = NewSequence(5, 10, 1);

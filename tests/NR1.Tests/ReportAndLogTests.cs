@@ -9,6 +9,9 @@ using NR1.Core.Utilities;
 using NR1.Models;
 using Xunit;
 
+// The data log is static, and a panel test's activity logs too while LogData is set.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace NR1.Tests
 {
     /// <summary>
