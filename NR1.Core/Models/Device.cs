@@ -83,20 +83,22 @@ namespace NR1.Core.Models
         private void ReadReports()
         {
             var report = new byte[_hidDevice.GetMaxInputReportLength()];
-            try
+            while (true)
             {
-                while (true)
+                try
                 {
                     _stream.Read(report);
-                    if (report[1] == PressReport)
-                    {
-                        Pressed?.Invoke(this, report[2], report[3]);
-                    }
                 }
-            }
-            catch (IOException)
-            {
-                // The device was unplugged: its presses end here.
+                catch (IOException)
+                {
+                    // The device was unplugged: its presses end here.
+                    return;
+                }
+
+                if (report[1] == PressReport)
+                {
+                    Pressed?.Invoke(this, report[2], report[3]);
+                }
             }
         }
 
