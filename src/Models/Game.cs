@@ -270,6 +270,7 @@ namespace NR1.Models
             catch (Exception e)
             {
                 Console.WriteLine("Error: " + e.ToString());
+                MessageBox.Show("Error: " + e.Message);
             }
 
             // Reached on finish, cancel and error alike, so the start-only commands always

@@ -168,7 +168,7 @@ namespace NR1.Models
                         {
                             throw new OperationCanceledException("Too hard to calculate");
                         }
-                    } while (distance < MinimumDistance || (lastIndex > 0 && (i - lastIndex) < NonRepeatInterval));
+                    } while (distance < MinimumDistance || (lastIndex >= 0 && (i - lastIndex) < NonRepeatInterval));
                 }
                 else
                 {
@@ -301,7 +301,7 @@ namespace NR1.Models
             }
 
             // SpacedSequence throws when it cannot place every target, so it is retried up to ten
-            // times with a fresh shuffle; if all fail, an empty list is returned.
+            // times with a fresh shuffle; if all fail, the last failure is thrown.
             for (int i = 0; (i < 10) && (success == false); i++)
             {
                 try
@@ -310,7 +310,7 @@ namespace NR1.Models
                     outList = SpacedSequence(rows, cols, new List<int>(tripleList));
                     success = true;
                 }
-                catch
+                catch when (i < 9)
                 {
                     //ignored
                 }
