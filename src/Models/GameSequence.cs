@@ -1,11 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using NR1.Core.Enums;
 using NR1.Core.Interfaces;
 using NR1.Core.Models;
 using NR1.Core.ViewModels;
-using NR1.Models;
+
 namespace NR1.Models
 {
     /// <summary>
@@ -84,7 +85,7 @@ namespace NR1.Models
         /// <summary>
         /// The generated activities
         /// </summary>
-        public System.Collections.ObjectModel.ObservableCollection<Activity> Activities { get; set; }
+        public ObservableCollection<Activity> Activities { get; set; }
 
 
 
@@ -96,18 +97,18 @@ namespace NR1.Models
         {
             get
             {
-                int i = 0;
-                double s = 0;
+                int completed = 0;
+                double sum = 0;
                 foreach (var a in Activities)
                 {
                     if (a.Disposition == Disposition.Completed)
                     {
-                        i++;
-                        s += a.ReactionTime;
+                        completed++;
+                        sum += a.ReactionTime;
                     }
                 }
 
-                return i > 0 ? (int)(s / i) : 0;
+                return completed > 0 ? (int)(sum / completed) : 0;
             }
         }
 
@@ -119,7 +120,7 @@ namespace NR1.Models
         {
             _game = game;
 
-            Activities = new System.Collections.ObjectModel.ObservableCollection<Activity>();
+            Activities = new ObservableCollection<Activity>();
         }
 
         #region Methods
@@ -149,7 +150,7 @@ namespace NR1.Models
                 if (lastActivity != null)
                 {
                     int lastIndex;
-                    int fctr = 0;
+                    int attempts = 0;
                     do
                     {
                         row = random.Next(Height);
@@ -160,11 +161,11 @@ namespace NR1.Models
 
                         //Check the distance from the last used target
                         lastIndex = tempList.FindLastIndex(a => a.Row == row && a.Column == col);
-                        fctr++;
+                        attempts++;
 
                         // Gives up after ten random picks for one step, so a tight distance or
                         // repeat interval can throw instead of looping forever.
-                        if (fctr >= 10)
+                        if (attempts >= 10)
                         {
                             throw new OperationCanceledException("Too hard to calculate");
                         }
@@ -238,12 +239,12 @@ namespace NR1.Models
             var totalActivities = Height * Width * NumberOfActivities;
             var seqList = GenerateSpacedSequence(Height, Width, totalActivities);
             Activity lastActivity = null;
-            int i1 = 0;
-            foreach (int i in seqList)
+            int i = 0;
+            foreach (int cell in seqList)
             {
                 // Cell index maps row-major: with Width 4, index 9 is row 2, column 1.
-                int row = (i / Width) % Height;
-                int col = i % Width;
+                int row = (cell / Width) % Height;
+                int col = cell % Width;
 
                 double distance = 0;
                 if (lastActivity != null)
@@ -253,14 +254,14 @@ namespace NR1.Models
 
                 var a = new Activity
                 {
-                    SequenceNo = (i1 + 1),
+                    SequenceNo = (i + 1),
                     Row = row,
                     Column = col,
                     DistanceFromLast = distance
                 };
                 tempList.Add(a);
                 lastActivity = a;
-                i1++;
+                i++;
             }
 
             Activities.Clear();
@@ -278,17 +279,17 @@ namespace NR1.Models
             // chosen at random, so 26 activities on a 5 by 5 grid use every cell once plus one
             // random cell.
             int rem = count % n;
-            int trip = count / n;
+            int passes = count / n;
             List<int> baseList = new List<int>();
-            for (int dex = 0; dex < n; dex++)
+            for (int cell = 0; cell < n; cell++)
             {
-                baseList.Add(dex);
+                baseList.Add(cell);
             }
 
-            var tripleList = new List<int>();
-            for (int i = 0; i < trip; i++)
+            var targetList = new List<int>();
+            for (int i = 0; i < passes; i++)
             {
-                tripleList.AddRange(baseList);
+                targetList.AddRange(baseList);
             }
             if (rem > 0)
             {
@@ -297,7 +298,7 @@ namespace NR1.Models
                 {
                     baseList.RemoveAt(rand.Next(baseList.Count));
                 }
-                tripleList.AddRange(baseList);
+                targetList.AddRange(baseList);
             }
 
             // SpacedSequence throws when it cannot place every target, so it is retried up to ten
@@ -307,7 +308,7 @@ namespace NR1.Models
                 try
                 {
                     // A copy is passed because SpacedSequence empties the list it is given.
-                    outList = SpacedSequence(rows, cols, new List<int>(tripleList));
+                    outList = SpacedSequence(rows, cols, new List<int>(targetList));
                     success = true;
                 }
                 catch when (i < 9)
@@ -324,25 +325,25 @@ namespace NR1.Models
         {
             // Spacing threshold grows with the larger grid side: a 9 by 4 grid gives sqrt(9) * 0.7
             // = 2.1.
-            var randDist = Math.Sqrt(rows > cols ? rows : cols) * 0.7;
+            var spacing = Math.Sqrt(rows > cols ? rows : cols) * 0.7;
             var rand = new Random();
             var fullList = new List<int>();
             while (baseList.Count > 0)
             {
-                int dex = rand.Next(baseList.Count);
-                int temp = (int)baseList.ElementAt(dex);
-                baseList.RemoveAt(dex);
-                fullList.Add(temp);
+                int index = rand.Next(baseList.Count);
+                int target = baseList.ElementAt(index);
+                baseList.RemoveAt(index);
+                fullList.Add(target);
             }
 
             var sequenceList = new List<int>();
-            int fctr = 0;
+            int deferred = 0;
             sequenceList.Add(fullList[0]);
             fullList.RemoveAt(0);
             while (fullList.Count > 0)
             {
                 // A target far enough from the current end is appended directly.
-                if (TargetDistance(sequenceList.Last(), fullList[0], cols) > randDist)
+                if (TargetDistance(sequenceList.Last(), fullList[0], cols) > spacing)
                 {
                     sequenceList.Add(fullList[0]);
                     fullList.RemoveAt(0);
@@ -354,8 +355,8 @@ namespace NR1.Models
                 // threshold away from it.
                 for (int i = 0; i < (sequenceList.Count - 1); i++)
                 {
-                    if (TargetDistance(sequenceList[i], fullList[0], cols) < randDist ||
-                        TargetDistance(sequenceList[i + 1], fullList[0], cols) < randDist) continue;
+                    if (TargetDistance(sequenceList[i], fullList[0], cols) < spacing ||
+                        TargetDistance(sequenceList[i + 1], fullList[0], cols) < spacing) continue;
                     sequenceList.Insert(i + 1, fullList[0]);
                     fullList.RemoveAt(0);
                     success = true;
@@ -366,18 +367,18 @@ namespace NR1.Models
                     // A target that fits nowhere is moved to the back; the counter resets after
                     // any placement, and once every remaining target has been deferred in a row
                     // the attempt fails.
-                    if (fctr < fullList.Count)
+                    if (deferred < fullList.Count)
                     {
                         fullList.Add(fullList[0]);
                         fullList.RemoveAt(0);
-                        fctr++;
+                        deferred++;
                     }
                     else
                         throw new Exception("Solution failed");
                 }
                 else
                 {
-                    fctr = 0;
+                    deferred = 0;
                 }
 
             }
@@ -386,17 +387,15 @@ namespace NR1.Models
         }
 
         /// <summary>
-        /// Splits indices with the column count the same way for both targets, so distances stay
-        /// consistent for comparison within this class.
+        /// Distance between two cell indices, split row-major by the column count.
         /// </summary>
         private static double TargetDistance(int t1, int t2, int cols)
         {
-            int row1 = t1 % cols;
-            int col1 = t1 / cols;
-            int row2 = t2 % cols;
-            int col2 = t2 / cols;
-            double dist = Math.Sqrt((row1 - row2) * (row1 - row2) + (col1 - col2) * (col1 - col2));
-            return dist;
+            int row1 = t1 / cols;
+            int col1 = t1 % cols;
+            int row2 = t2 / cols;
+            int col2 = t2 % cols;
+            return Math.Sqrt((row1 - row2) * (row1 - row2) + (col1 - col2) * (col1 - col2));
         }
 
         #endregion
