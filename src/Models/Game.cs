@@ -19,7 +19,7 @@ namespace NR1.Models
     public class Game : PropertyChangedNotification
     {
         private readonly Machine _machine;
-        private CancellationTokenSource _cancellationToken;
+        private CancellationTokenSource _cancellationTokenSource;
 
         public int Debounce
         {
@@ -132,7 +132,7 @@ namespace NR1.Models
 
         public void StopGame()
         {
-            _cancellationToken?.Cancel();
+            _cancellationTokenSource?.Cancel();
         }
 
         public void ResetGame()
@@ -186,8 +186,8 @@ namespace NR1.Models
                 // A fresh token source per run lets StopGame cancel only the current run;
                 // GameInProgress is set before the task starts so the start-only commands disable
                 // at once.
-                _cancellationToken = new CancellationTokenSource();
-                var token = _cancellationToken.Token;
+                _cancellationTokenSource = new CancellationTokenSource();
+                var token = _cancellationTokenSource.Token;
                 GameInProgress = true;
 
                 Task.Run(async () =>
@@ -210,7 +210,7 @@ namespace NR1.Models
 
                 Target target = null;
                 var waitUntil = DateTime.Now;
-                var rgen = new Random(DateTime.Now.Millisecond);
+                var random = new Random(DateTime.Now.Millisecond);
 
                 foreach (var activity in GameSequence.Activities)
                 {
@@ -230,7 +230,7 @@ namespace NR1.Models
                     {
                         // Next's upper bound is exclusive, so adding one lets the extra delay
                         // reach TimeRandomness itself, e.g. 0 to 500 inclusive for 500.
-                        randomExtra = rgen.Next(0, TimeRandomness + 1);
+                        randomExtra = random.Next(0, TimeRandomness + 1);
                     }
 
                     waitUntil = DateTime.Now.Add(TimeSpan.FromMilliseconds(TimeBetweenActivity + randomExtra));
@@ -269,7 +269,7 @@ namespace NR1.Models
             }
             catch (Exception e)
             {
-                Console.WriteLine("Error: " + e.ToString());
+                Console.WriteLine("Error: " + e);
                 MessageBox.Show("Error: " + e.Message);
             }
 
@@ -306,10 +306,10 @@ namespace NR1.Models
                     var rowElement = GamePanel.Matrix[row];
                     for (var col = 0; col < GameSequence.Width; col++)
                     {
-                        var colData = rowElement[col].TargetData;
-                        colData.RelativeRow = row;
-                        colData.RelativeColumn = col;
-                        storage.TargetsData.Add(colData);
+                        var targetData = rowElement[col].TargetData;
+                        targetData.RelativeRow = row;
+                        targetData.RelativeColumn = col;
+                        storage.TargetsData.Add(targetData);
                     }
                 }
                 // Reference loops are skipped because target data may point back into the object
@@ -369,12 +369,12 @@ namespace NR1.Models
                     var rowElement = GamePanel.Matrix[row];
                     for (var col = 0; col < GameSequence.Width; col++)
                     {
-                        var colData = rowElement[col];
+                        var target = rowElement[col];
                         // A cell with no saved entry keeps the freshly built target data.
-                        var target = storage.TargetsData.FirstOrDefault(d => d.RelativeRow == row && d.RelativeColumn == col);
-                        if (target != null)
+                        var targetData = storage.TargetsData.FirstOrDefault(d => d.RelativeRow == row && d.RelativeColumn == col);
+                        if (targetData != null)
                         {
-                            colData.ReplaceTargetData(target);
+                            target.ReplaceTargetData(targetData);
                         }
                     }
                 }
