@@ -25,8 +25,6 @@ namespace NR1
         }
 
         [System.STAThread]
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
         public static void Main()
         {
             var app = new App();

@@ -88,7 +88,7 @@ namespace NR1.ViewModels
                     using (StreamWriter sw = File.CreateText(sfd.FileName))
                     {
                         var properties = typeof(Activity).GetProperties();
-                        sw.WriteLine(string.Join(",", properties.Select(p => p.Name).ToList()));
+                        sw.WriteLine(string.Join(",", properties.Select(p => p.Name)));
                         foreach (string row in report)
                         {
                             sw.WriteLine(row);
